@@ -179,5 +179,28 @@ $RouteFilter
              ""external_controller"": ""127.0.0.1:$ApiPort"",
               ""default_mode"": """"
          }";
+        /// <summary>
+        /// Fills $RouteFilter with rules over the template's own rule sets: ads are blocked, cn sites
+        /// and addresses go direct, the rest goes through the proxy. It ends without a comma.
+        /// </summary>
+        public static readonly string RouteFilter = @"      {
+        ""outbound"": ""block"",
+        ""rule_set"": [
+          ""geosite-category-ads-all""
+        ]
+      },
+      {
+        ""outbound"": ""direct"",
+        ""rule_set"": [
+          ""geosite-geolocation-cn"",
+          ""geoip-cn""
+        ]
+      },
+      {
+        ""outbound"": ""proxy"",
+        ""rule_set"": [
+          ""geosite-geolocation-!cn""
+        ]
+      }";
     }
 }

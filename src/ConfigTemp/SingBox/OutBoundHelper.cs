@@ -38,11 +38,9 @@ namespace SolsaNix.ConfigTemp.SingBox
                 {
                     bound.plugin = dictTmp["plugin"];
                 }
-                // The key is read and written as pugin_opts, so the input must use that exact
-                // spelling.
-                if (dictTmp.ContainsKey("pugin_opts") && !string.IsNullOrWhiteSpace(dictTmp["pugin_opts"]))
+                if (dictTmp.ContainsKey("plugin_opts") && !string.IsNullOrWhiteSpace(dictTmp["plugin_opts"]))
                 {
-                    bound.pugin_opts = dictTmp["pugin_opts"];
+                    bound.plugin_opts = dictTmp["plugin_opts"];
                 }
                 proxyObj = bound;
             }

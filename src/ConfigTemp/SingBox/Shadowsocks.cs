@@ -13,6 +13,6 @@ namespace SolsaNix.ConfigTemp.SingBox
         public string method { get; set; }  = "none";
         public string password { get; set; }  = string.Empty;
         public string plugin { get; set; }  = string.Empty;
-        public string pugin_opts { get; set; }  = string.Empty;
+        public string plugin_opts { get; set; }  = string.Empty;
     }
 }
