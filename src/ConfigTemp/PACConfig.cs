@@ -31,6 +31,8 @@ var localTlds = {
 
 var hasOwnProperty = Object.hasOwnProperty;
 
+var isGloabal = false;
+
 
 
 function isInDirectDomain(host) {
