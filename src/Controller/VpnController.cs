@@ -27,15 +27,15 @@ namespace SolsaNix.Controller
             // The PAC script is served by SimpleWebService on its WebPort, not on the core's
             // ports.
             vpnService.PacUrl = string.Format("http://localhost:{0}/pac", SimpleWebService.WebPort);
-            contectTask = Task.Factory.StartNew(async () => {
+            contectTask = Task.Run(async () => {
                 while (true)
                 {
+                    await Task.Delay(1000);
                     // The probe loop only checks the connection while the status is 3 (connected).
                     if (JsHandler.currentStatus != 3)
                     {
                         continue;
                     }
-                    await Task.Delay(1000);
                     // After a failed probe it retries about two seconds after the previous one.
                     // After a successful probe it waits a minute.
                     if (!ConnectTestHelper.CheckContect(vpnService.HttpPort))
