@@ -5,7 +5,7 @@ using Microsoft.Win32;
 namespace SolsaNix.Controller.System
 {
     /// <summary>
-    /// The current user's IE (WinINet) proxy. Windows-only: elsewhere the registry throws.
+    /// The current user's IE (WinINet) proxy. Windows-only: elsewhere SetIEProxy throws (no such key).
     /// </summary>
     public class Sysproxy
     {
