@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -135,6 +136,10 @@ namespace SolsaNix.Tests
             VPNService service = Connect();
             try
             {
+                // The probe loop outlives a connect; its end would tell the page the connection dropped.
+                Thread.Sleep(1500);
+                Task probeLoop = (Task)typeof(VpnController).GetField("contectTask", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                Assert.False(probeLoop.IsCompleted);
                 Drain();
                 Assert.True(ConnectTestHelper.CheckContect(service.HttpPort));
                 Assert.Contains("s2c.conntectStatus(1)", Drain());
