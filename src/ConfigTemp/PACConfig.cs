@@ -31,7 +31,7 @@ var localTlds = {
 
 var hasOwnProperty = Object.hasOwnProperty;
 
-var isGloabal = false;
+var isGlobal = false;
 
 
 
@@ -72,7 +72,7 @@ function isPrivateIp(ip) {
 
 function FindProxyForURL(url, host) {
 
-    if ((!isGloabal && isInDirectDomain(host))
+    if ((!isGlobal && isInDirectDomain(host))
         || isPrivateIp(host)
         || isLocalTestDomain(host)
         || host === 'localhost') {

@@ -15,7 +15,7 @@ namespace SolsaNix.Controller
     public class VpnController
     {
         public static VPNService vpnService;
-        private static Task contectTask;
+        private static Task connectTask;
         private static Task trafficTask;
         static VpnController()
         {
@@ -27,7 +27,7 @@ namespace SolsaNix.Controller
             // The PAC script is served by SimpleWebService on its WebPort, not on the core's
             // ports.
             vpnService.PacUrl = string.Format("http://localhost:{0}/pac", SimpleWebService.WebPort);
-            contectTask = Task.Run(async () => {
+            connectTask = Task.Run(async () => {
                 while (true)
                 {
                     await Task.Delay(1000);
@@ -38,7 +38,7 @@ namespace SolsaNix.Controller
                     }
                     // After a failed probe it retries about two seconds after the previous one.
                     // After a successful probe it waits a minute.
-                    if (!ConnectTestHelper.CheckContect(vpnService.HttpPort))
+                    if (!ConnectTestHelper.CheckConnect(vpnService.HttpPort))
                     {
                         await Task.Delay(1000);
                         continue;

@@ -17,7 +17,7 @@ namespace SolsaNix.Util
         /// </summary>
         public static string ProbeUrl = "http://www.gstatic.com/generate_204";
 
-        public static bool CheckContect(int httpPort)
+        public static bool CheckConnect(int httpPort)
         {
             try
             {

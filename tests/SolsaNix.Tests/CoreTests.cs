@@ -138,13 +138,13 @@ namespace SolsaNix.Tests
             {
                 // The probe loop outlives a connect; its end would tell the page the connection dropped.
                 Thread.Sleep(1500);
-                Task probeLoop = (Task)typeof(VpnController).GetField("contectTask", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                Task probeLoop = (Task)typeof(VpnController).GetField("connectTask", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
                 Assert.False(probeLoop.IsCompleted);
                 Drain();
-                Assert.True(ConnectTestHelper.CheckContect(service.HttpPort));
+                Assert.True(ConnectTestHelper.CheckConnect(service.HttpPort));
                 Assert.Contains("s2c.conntectStatus(1)", Drain());
                 site.Stop();
-                Assert.False(ConnectTestHelper.CheckContect(service.HttpPort));
+                Assert.False(ConnectTestHelper.CheckConnect(service.HttpPort));
                 Assert.Contains("s2c.conntectStatus(0)", Drain());
             }
             finally
@@ -162,7 +162,7 @@ namespace SolsaNix.Tests
             try
             {
                 long[] before = Traffic(service);
-                ConnectTestHelper.CheckContect(service.HttpPort);
+                ConnectTestHelper.CheckConnect(service.HttpPort);
                 long[] after = Traffic(service);
                 Assert.True(after[0] > before[0] && after[1] > before[1]);
             }
