@@ -126,13 +126,11 @@ namespace SolsaNix.ConfigTemp.SingBox
 
             // Ignoring nulls drops absent tls, transport and multiplex blocks. Empty-string
             // properties are still written.
-            string result = JsonConvert.SerializeObject(proxyObj, new JsonSerializerSettings
+            return JsonConvert.SerializeObject(proxyObj, new JsonSerializerSettings
             {
                 NullValueHandling = NullValueHandling.Ignore,
                 Formatting = Formatting.Indented
             });
-
-            return result;
         }
 
         /// <summary>
@@ -143,20 +141,20 @@ namespace SolsaNix.ConfigTemp.SingBox
         {
             if (dictTmp.ContainsKey("tls") && "true".Equals(dictTmp["tls"], StringComparison.OrdinalIgnoreCase))
             {
-                _TLS tLS = new _TLS();
+                _TLS tls = new _TLS();
 
                 if (dictTmp.ContainsKey("sni") && !string.IsNullOrWhiteSpace(dictTmp["sni"]))
                 {
-                    tLS.server_name= dictTmp["sni"];
+                    tls.server_name= dictTmp["sni"];
                 }else if (dictTmp.ContainsKey("ws-host") && !string.IsNullOrWhiteSpace(dictTmp["ws-host"]))
                 {
-                    tLS.server_name = dictTmp["ws-host"];
+                    tls.server_name = dictTmp["ws-host"];
                 }
-                if (string.IsNullOrEmpty(tLS.server_name))
+                if (string.IsNullOrEmpty(tls.server_name))
                 {
-                    tLS.disable_sni = true;
+                    tls.disable_sni = true;
                 }
-                return tLS;
+                return tls;
             }
             return null;
         }
@@ -169,16 +167,16 @@ namespace SolsaNix.ConfigTemp.SingBox
         {
             if (dictTmp.ContainsKey("ws") && "true".Equals(dictTmp["ws"], StringComparison.OrdinalIgnoreCase))
             {
-                _Transport tLS = new _Transport();
+                _Transport transport = new _Transport();
                 if (dictTmp.ContainsKey("ws-path") && !string.IsNullOrWhiteSpace(dictTmp["ws-path"]))
                 {
-                    tLS.path = dictTmp["ws-path"];
+                    transport.path = dictTmp["ws-path"];
                 }
                 if (dictTmp.ContainsKey("ws-host") && !string.IsNullOrWhiteSpace(dictTmp["ws-host"]))
                 {
-                    tLS.headers["Host"]  = dictTmp["ws-host"];
+                    transport.headers["Host"]  = dictTmp["ws-host"];
                 }
-                return tLS;
+                return transport;
             }
             return null;
         }
