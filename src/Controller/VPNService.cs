@@ -37,8 +37,8 @@ namespace SolsaNix.Controller
         }
 
 
-        // 启动或者重启leaf线程
-        private void createLeafThread()
+        // 启动或者重启sing-box进程
+        private void createSingBoxProcess()
         {
             // Ports are picked again on every start, because one chosen earlier may have been
             // taken since.
@@ -79,7 +79,7 @@ namespace SolsaNix.Controller
             }
         }
         /// <summary>
-        /// Restarts only when the status is non-zero. Unlike createLeafThread, it keeps the current
+        /// Restarts only when the status is non-zero. Unlike createSingBoxProcess, it keeps the current
         /// ports. Any exception resets the status to 0.
         /// </summary>
         public void ReReload()
@@ -122,7 +122,7 @@ namespace SolsaNix.Controller
 
         public void StartVpn()
         {
-            createLeafThread();
+            createSingBoxProcess();
         }
 
         /// <summary>

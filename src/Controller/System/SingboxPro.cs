@@ -21,9 +21,9 @@ namespace SolsaNix.Controller.System
             Process proTemp = new Process();
             try
             {
-                string leafPath = Path.Combine(Directory.GetCurrentDirectory(), "sing-box.exe");
+                string singBoxPath = Path.Combine(Directory.GetCurrentDirectory(), "sing-box.exe");
                 proTemp.StartInfo.WorkingDirectory = Directory.GetCurrentDirectory();
-                proTemp.StartInfo.FileName = leafPath ?? "";
+                proTemp.StartInfo.FileName = singBoxPath;
                 proTemp.StartInfo.Arguments = " run";
                 proTemp.StartInfo.Verb = "runas";
                 proTemp.StartInfo.ErrorDialog = true;
